@@ -1,0 +1,11 @@
+namespace QuabeVan.Models
+{
+    /// <summary>
+    /// Wrapper around a single camera's details.
+    /// </summary>
+    class CameraDetailsResponse
+    {
+        public CameraDetails cameraDetails { get; set; }
+    }
+
+}
