@@ -95,6 +95,7 @@ namespace QuabeVan
             _baseUri = new Uri(QuabeVan.Utilities.ConfigurationSettings.BaseUrl);
 
             _client = new RestClient(_baseUri);
+            _client.AddHandler("application/json", () => new CustomJsonSerializer());
 
             _authenticateUrl = QuabeVan.Utilities.ConfigurationSettings.Authenticate;
             _apiKeyUrl = QuabeVan.Utilities.ConfigurationSettings.ApiKey;

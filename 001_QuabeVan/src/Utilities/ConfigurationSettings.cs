@@ -9,10 +9,10 @@ namespace QuabeVan.Utilities
     public static class ConfigurationSettings
     {
         /// <summary>
-        /// CodeBase is a file: URI, so this path keeps a "file:\" prefix when the directory name is
-        /// taken. The log path below strips that prefix.
+        /// CodeBase is a file: URI; its local path gives the assembly folder on Windows and under Mono.
         /// </summary>
-        static string configSettingsFilePath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase) + "\\app.config";
+        static string assemblyFolder = Path.GetDirectoryName(new Uri(Assembly.GetExecutingAssembly().GetName().CodeBase).LocalPath);
+        static string configSettingsFilePath = Path.Combine(assemblyFolder, "app.config");
         /// <summary>
         /// Logging flags are read once when the class is first used; later edits to the file are
         /// not seen.
@@ -63,20 +63,15 @@ namespace QuabeVan.Utilities
                 if (!string.IsNullOrEmpty(logValue))
                 {
                     if (Path.IsPathRooted(logValue))
-                        logFilePath = logValue + "\\";
+                        logFilePath = logValue + Path.DirectorySeparatorChar;
                     else
                     {
-                        // Turns ".\Logs" into "\Logs" so it can be appended straight to the
-                        // directory name.
-                        logValue = logValue.Replace(".\\", "\\");
-                        logFilePath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase) + logValue + "\\";
-                        logFilePath = logFilePath.Replace(@"file:\", "");
+                        logFilePath = Path.Combine(assemblyFolder, logValue) + Path.DirectorySeparatorChar;
                     }
                 }
                 else if(!string.IsNullOrEmpty(_isClientLoggingEnabled) && Convert.ToBoolean(_isClientLoggingEnabled))
                 {
-                    logFilePath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase) + "\\Logs";
-                    logFilePath = logFilePath.Replace(@"file:\", "");
+                    logFilePath = Path.Combine(assemblyFolder, "Logs");
                 }
             }
             catch (Exception)
