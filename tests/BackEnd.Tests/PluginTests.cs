@@ -1,6 +1,9 @@
 using System;
 using System.Drawing;
+using System.IO;
 using System.Linq;
+using System.Net;
+using QuabeVan;
 using VelroRen.Client;
 using VideoOS.Platform;
 using VideoOS.Platform.Client;
@@ -15,12 +18,31 @@ namespace BackEnd.Tests
         private readonly VelroRenDefinition _definition = new VelroRenDefinition();
         private readonly ViewItemToolbarPlugin _toolbarPlugin;
         private readonly BarWatcher _bars = new BarWatcher();
+        private readonly StandIn _standIn;
 
-        public PluginTests()
+        public PluginTests(StandIn standIn)
         {
-            _definition.Init();
+            _standIn = standIn;
             _toolbarPlugin = _definition.ViewItemToolbarPlugins.Single();
+        }
+
+        /// <summary>
+        /// Starts the plug-in as the client does, with a login for the stand-in already cached.
+        /// </summary>
+        private void Start(string cachedPassword = StandIn.Password)
+        {
+            Directory.CreateDirectory(Path.GetDirectoryName(VelroRenDefinition.CredentialCachePath));
+            new PelralinCredentialCache(VelroRenDefinition.CredentialCachePath).AddOrUpdate(_standIn.Server.Address, new NetworkCredential(StandIn.User, cachedPassword), _definition.Id.ToByteArray());
+            _definition.Init();
             _toolbarPlugin.Init();
+        }
+
+        private Item AddCamera(string name, Bitmap displayedImage)
+        {
+            var camera = new Item { Name = name, FQID = new FQID { ObjectId = Guid.NewGuid(), Kind = Kind.Camera } };
+            Configuration.Instance.AddItem(camera);
+            ClientControl.Instance.OnNewImageViewerControl(new ImageViewerAddOn { CameraFQID = camera.FQID, DisplayedImage = displayedImage });
+            return camera;
         }
 
         public void Dispose()
@@ -28,6 +50,7 @@ namespace BackEnd.Tests
             _bars.Dispose();
             _toolbarPlugin.Close();
             _definition.Close();
+            new PelralinCredentialCache(VelroRenDefinition.CredentialCachePath).Remove(_standIn.Server.Address);
         }
 
         private ViewItemToolbarPluginInstance ButtonOn(Guid cameraId)
@@ -42,6 +65,7 @@ namespace BackEnd.Tests
         [Fact]
         public void ButtonIsPlacedOnCameraViewItemsOfTheLivePlaybackAndVelroRenWorkSpaces()
         {
+            Start();
             var place = _toolbarPlugin.ViewItemToolbarPlaceDefinition;
 
             Assert.Equal(VelroRenDefinition.VelroRenViewItemToolbarPluginId, _toolbarPlugin.Id);
@@ -54,6 +78,7 @@ namespace BackEnd.Tests
         [Fact]
         public void ButtonIconFollowsTheTheme()
         {
+            Start();
             ClientControl.Instance.Theme.ThemeType = ThemeType.Dark;
             var button = ButtonOn(Guid.NewGuid());
             Assert.Equal("Pelralin Intelligence", button.Title);
@@ -73,6 +98,7 @@ namespace BackEnd.Tests
         [Fact]
         public void ActivateWithAnUnknownCameraShowsAnErrorNamingIt()
         {
+            Start();
             var cameraId = Guid.NewGuid();
 
             ButtonOn(cameraId).Activate();
@@ -83,13 +109,38 @@ namespace BackEnd.Tests
         [Fact]
         public void ActivateWithNoDisplayedImageShowsAnError()
         {
-            var camera = new Item { Name = "Back yard", FQID = new FQID { ObjectId = Guid.NewGuid(), Kind = Kind.Camera } };
-            Configuration.Instance.AddItem(camera);
-            ClientControl.Instance.OnNewImageViewerControl(new ImageViewerAddOn { CameraFQID = camera.FQID });
+            Start();
+            var camera = AddCamera("Back yard", null);
 
             ButtonOn(camera.FQID.ObjectId).Activate();
 
             _bars.WaitFor(b => b.MessageType == SmartClientMessageDataType.Error && b.Message == "Pelralin Intelligence: Unable to retrieve image from Back yard");
+        }
+    
+        [Fact]
+        public void ActivateSendsTheDisplayedImageToPelralin()
+        {
+            Start();
+            var camera = AddCamera("Front door", new Bitmap(16, 12));
+
+            ButtonOn(camera.FQID.ObjectId).Activate();
+
+            _bars.WaitFor(b => b.TaskState == SmartClientMessageDataTaskState.Success && b.ButtonText == "Open" && b.Message == "Sending the image of Front door to Pelralin");
+            var upload = _standIn.Server.Uploads.Values.Single(u => u.Metadata["cameraId"] == camera.FQID.ObjectId.ToString());
+            Assert.Equal("Front door", upload.Metadata["cameraName"]);
+            Assert.Equal(new byte[] { 0xFF, 0xD8 }, upload.Image.Take(2));
+        }
+
+        [Fact]
+        public void CachedLoginThatTheServiceRefusesIsRemoved()
+        {
+            Start("wrong");
+            var camera = AddCamera("Front door", new Bitmap(16, 12));
+
+            ButtonOn(camera.FQID.ObjectId).Activate();
+
+            _bars.WaitFor(b => b.TaskState == SmartClientMessageDataTaskState.Error && b.Message.EndsWith(": Wrong user name or password."));
+            Assert.Null(new PelralinCredentialCache(VelroRenDefinition.CredentialCachePath).GetCredential(_standIn.Server.Address, _definition.Id.ToByteArray()));
         }
     }
 }
