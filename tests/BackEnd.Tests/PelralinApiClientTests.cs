@@ -5,6 +5,7 @@ using System.Linq;
 using System.Net;
 using System.Security.Cryptography;
 using System.Text;
+using System.Threading.Tasks;
 using System.Web;
 using QuabeVan;
 using QuabeVan.Models;
@@ -56,9 +57,9 @@ namespace BackEnd.Tests
         }
 
         [Fact]
-        public void UploadReturnsTheRedirectLinkWithKeyAndCameraName()
+        public async Task UploadReturnsTheRedirectLinkWithKeyAndCameraName()
         {
-            _client.LoginAsync(new NetworkCredential(StandIn.User, StandIn.Password)).Wait();
+            await _client.LoginAsync(new NetworkCredential(StandIn.User, StandIn.Password));
 
             var named = _client.UploadPhoto("camera-1", Jpeg, DateTime.UtcNow, "Front door");
             var unnamed = HttpUtility.ParseQueryString(new Uri(_client.UploadPhoto("camera-2", Jpeg, DateTime.UtcNow).RedirectUrl).Query);
