@@ -30,9 +30,9 @@ namespace PelralinServer
         private readonly Dictionary<string, string> _passwords = new Dictionary<string, string>();
         private readonly Dictionary<string, string> _apiKeys = new Dictionary<string, string>();
         private readonly ConcurrentDictionary<string, string> _tokens = new ConcurrentDictionary<string, string>();
+        private readonly TextWriter _output;
 
         public string Address { get; }
-        public TextWriter Output { get; }
         public ConcurrentDictionary<string, StoredUpload> Uploads { get; } = new ConcurrentDictionary<string, StoredUpload>();
 
         /// <param name="address">Prefix to listen on, ending in a slash, e.g. http://127.0.0.1:5080/</param>
@@ -40,7 +40,7 @@ namespace PelralinServer
         public PelralinServer(string address, IEnumerable<string> users, TextWriter output)
         {
             Address = address;
-            Output = output;
+            _output = output;
             foreach (var user in users.Select(u => u.Split(new[] { ':' }, 2)))
             {
                 _passwords[user[0]] = user[1];
@@ -60,11 +60,6 @@ namespace PelralinServer
                     _ = Task.Run(() => Handle(context));
                 }
             });
-        }
-
-        public void Stop()
-        {
-            _listener.Close();
         }
 
         private void Handle(HttpListenerContext context)
@@ -121,7 +116,7 @@ namespace PelralinServer
                     foreach (var key in request.QueryString.AllKeys.Where(k => k != null && k.StartsWith("metadata-")))
                         metadata[key.Substring("metadata-".Length)] = request.QueryString[key];
                     Uploads[id] = new StoredUpload { Image = body, Metadata = metadata };
-                    Output.WriteLine("Stored upload {0}: {1} bytes, cameraId {2}, cameraName {3}, utcTimestamp {4}", id, body.Length, metadata["cameraId"], metadata["cameraName"], metadata["utcTimestamp"]);
+                    _output.WriteLine("Stored upload {0}: {1} bytes, cameraId {2}, cameraName {3}, utcTimestamp {4}", id, body.Length, metadata["cameraId"], metadata["cameraName"], metadata["utcTimestamp"]);
                     Respond(context, 200, new { redirectUrl = Address + "results/" + id + "?oemId=" + request.QueryString["oemId"], message = (string)null });
                 }
                 else if (path.StartsWith("results/") && Uploads.TryGetValue(path.Substring("results/".Length), out var upload))
@@ -132,7 +127,7 @@ namespace PelralinServer
                 }
                 else if (path == ConfigurationSettings.ServerLogApiUrl && request.HttpMethod == "POST")
                 {
-                    Output.WriteLine("Log: " + Encoding.UTF8.GetString(body));
+                    _output.WriteLine("Log: " + Encoding.UTF8.GetString(body));
                     Respond(context, 200, new { });
                 }
                 else

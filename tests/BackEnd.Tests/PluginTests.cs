@@ -37,12 +37,13 @@ namespace BackEnd.Tests
             _toolbarPlugin.Init();
         }
 
-        private Item AddCamera(string name, Bitmap displayedImage)
+        private ImageViewerAddOn AddCamera(string name, Bitmap displayedImage)
         {
             var camera = new Item { Name = name, FQID = new FQID { ObjectId = Guid.NewGuid(), Kind = Kind.Camera } };
             Configuration.Instance.AddItem(camera);
-            ClientControl.Instance.OnNewImageViewerControl(new ImageViewerAddOn { CameraFQID = camera.FQID, DisplayedImage = displayedImage });
-            return camera;
+            var viewer = new ImageViewerAddOn { CameraFQID = camera.FQID, DisplayedImage = displayedImage };
+            ClientControl.Instance.OnNewImageViewerControl(viewer);
+            return viewer;
         }
 
         public void Dispose()
@@ -110,23 +111,25 @@ namespace BackEnd.Tests
         public void ActivateWithNoDisplayedImageShowsAnError()
         {
             Start();
-            var camera = AddCamera("Back yard", null);
+            // The only viewer of the camera has closed, so no image of it is displayed.
+            var viewer = AddCamera("Back yard", new Bitmap(16, 12));
+            viewer.Close();
 
-            ButtonOn(camera.FQID.ObjectId).Activate();
+            ButtonOn(viewer.CameraFQID.ObjectId).Activate();
 
             _bars.WaitFor(b => b.MessageType == SmartClientMessageDataType.Error && b.Message == "Pelralin Intelligence: Unable to retrieve image from Back yard");
         }
-    
+
         [Fact]
         public void ActivateSendsTheDisplayedImageToPelralin()
         {
             Start();
-            var camera = AddCamera("Front door", new Bitmap(16, 12));
+            var camera = AddCamera("Front door", new Bitmap(16, 12)).CameraFQID;
 
-            ButtonOn(camera.FQID.ObjectId).Activate();
+            ButtonOn(camera.ObjectId).Activate();
 
             _bars.WaitFor(b => b.TaskState == SmartClientMessageDataTaskState.Success && b.ButtonText == "Open" && b.Message == "Sending the image of Front door to Pelralin");
-            var upload = _standIn.Server.Uploads.Values.Single(u => u.Metadata["cameraId"] == camera.FQID.ObjectId.ToString());
+            var upload = _standIn.Server.Uploads.Values.Single(u => u.Metadata["cameraId"] == camera.ObjectId.ToString());
             Assert.Equal("Front door", upload.Metadata["cameraName"]);
             Assert.Equal(new byte[] { 0xFF, 0xD8 }, upload.Image.Take(2));
         }
@@ -135,9 +138,9 @@ namespace BackEnd.Tests
         public void CachedLoginThatTheServiceRefusesIsRemoved()
         {
             Start("wrong");
-            var camera = AddCamera("Front door", new Bitmap(16, 12));
+            var camera = AddCamera("Front door", new Bitmap(16, 12)).CameraFQID;
 
-            ButtonOn(camera.FQID.ObjectId).Activate();
+            ButtonOn(camera.ObjectId).Activate();
 
             _bars.WaitFor(b => b.TaskState == SmartClientMessageDataTaskState.Error && b.Message.EndsWith(": Wrong user name or password."));
             Assert.Null(new PelralinCredentialCache(VelroRenDefinition.CredentialCachePath).GetCredential(_standIn.Server.Address, _definition.Id.ToByteArray()));
