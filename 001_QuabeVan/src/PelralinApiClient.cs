@@ -240,11 +240,13 @@ namespace QuabeVan
             if (typeof(T) == typeof(RedirectResponse))
                 try { return JsonConvert.DeserializeObject<T>(response.Content); } catch { }
 
-            // A parseable error body becomes a PelralinApiException. Non-JSON content, such as an
-            // HTML error page, becomes a plain Exception carrying the raw content.
+            // A parseable error body becomes a PelralinApiException; an empty or null body becomes
+            // one describing the status. Non-JSON content, such as an HTML error page, becomes a
+            // plain Exception carrying the raw content.
             try
             {
-                throw new PelralinApiException(JsonConvert.DeserializeObject<QuabeVan.Models.ErrorResponse>(response.Content));
+                throw new PelralinApiException(JsonConvert.DeserializeObject<QuabeVan.Models.ErrorResponse>(response.Content)
+                    ?? new QuabeVan.Models.ErrorResponse { Message = response.StatusDescription, Description = (int)response.StatusCode + " " + response.StatusDescription });
             }
             catch (JsonReaderException)
             {
@@ -271,7 +273,8 @@ namespace QuabeVan
 
             try
             {
-                throw new PelralinApiException(JsonConvert.DeserializeObject<QuabeVan.Models.ErrorResponse>(response.Content));
+                throw new PelralinApiException(JsonConvert.DeserializeObject<QuabeVan.Models.ErrorResponse>(response.Content)
+                    ?? new QuabeVan.Models.ErrorResponse { Message = response.StatusDescription, Description = (int)response.StatusCode + " " + response.StatusDescription });
             }
             catch (JsonReaderException)
             {
@@ -320,8 +323,8 @@ namespace QuabeVan
             request.AddQueryParameter("closingText", "Please upload the image again");
             request.AddQueryParameter("metadata-cameraId", cameraId);
             request.AddQueryParameter("metadata-cameraName", cameraName);
-            // Formatted with the current culture's default DateTime format.
-            request.AddQueryParameter("metadata-utcTimestamp", utcTimeStamp.ToString());
+            // Formatted with the invariant culture's default DateTime format, whatever the machine's culture.
+            request.AddQueryParameter("metadata-utcTimestamp", utcTimeStamp.ToString(System.Globalization.CultureInfo.InvariantCulture));
             request.AddParameter("image/jpeg", photo, ParameterType.RequestBody);
 
             logger.Information(new LogInfo { username = _userName, cameraId = cameraId, message = "className:" + className + "|methodName:" + methodName + "|API Request: " + request.Resource });
@@ -377,10 +380,12 @@ namespace QuabeVan
                 _apiKey = null;
             }
 
+            // Listeners are told first, as the links request below throws when the service is
+            // unreachable.
+            OnLoginStateChanged();
             // Re-fetches the links anonymously; the result is discarded, so ApiUrls keeps the
             // links fetched while logged in.
             GetApiUrls();
-            OnLoginStateChanged();
         }
 
         protected virtual void OnLoginStateChanged()
@@ -390,8 +395,8 @@ namespace QuabeVan
     }
 
     /// <summary>
-    /// Wraps the service's structured error body. Response may be null when the body was the JSON
-    /// literal null, and Message and ToString then throw.
+    /// Wraps the service's structured error body, or one describing the status when the body was
+    /// empty or null. Message and ToString read Response, so it is never null from the client.
     /// </summary>
     public class PelralinApiException : Exception
     {

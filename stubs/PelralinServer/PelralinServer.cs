@@ -62,6 +62,8 @@ namespace PelralinServer
             });
         }
 
+        public void Stop() => _listener.Stop();
+
         private void Handle(HttpListenerContext context)
         {
             var request = context.Request;

@@ -49,6 +49,20 @@ namespace BackEnd.Tests
         }
 
         [Fact]
+        public void RefusalWithAnEmptyBodyThrowsItsStatus()
+        {
+            var listener = new HttpListener();
+            listener.Prefixes.Add(StandIn.FreeAddress());
+            listener.Start();
+            Task.Run(() => { while (true) { var context = listener.GetContext(); context.Response.StatusCode = 401; context.Response.Close(); } });
+
+            var e = Assert.Throws<PelralinApiException>(() => _standIn.ClientAt(listener.Prefixes.First()).Login(StandIn.User, StandIn.Password));
+
+            Assert.EndsWith(": 401 Unauthorized", e.Message);
+            listener.Stop();
+        }
+
+        [Fact]
         public void LinksReadBeforeLoginAreFetchedAnonymously()
         {
             Assert.Equal(_standIn.Server.Address + "register?oemId=velroren", _client.RegistrationUrl);
@@ -94,6 +108,21 @@ namespace BackEnd.Tests
             Assert.False(_client.IsLoggedIn);
             Assert.Equal(new[] { true, false }, _loginStates);
             Assert.DoesNotContain("userApiKey", _client.CustomerLandingUrl);
+        }
+
+        [Fact]
+        public void LogoutWithTheServiceGoneStillTellsListeners()
+        {
+            var server = new PelralinServer.PelralinServer(StandIn.FreeAddress(), new[] { StandIn.User + ":" + StandIn.Password }, TextWriter.Null);
+            server.Start();
+            var client = _standIn.ClientAt(server.Address);
+            client.LoginStateChanged += (sender, loggedIn) => _loginStates.Add(loggedIn);
+            client.Login(StandIn.User, StandIn.Password);
+
+            server.Stop();
+
+            Assert.ThrowsAny<Exception>(() => client.Logout());
+            Assert.Equal(new[] { true, false }, _loginStates);
         }
 
         [Fact]

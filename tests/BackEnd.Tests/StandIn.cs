@@ -3,6 +3,7 @@ using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Xml;
+using QuabeVan;
 using QuabeVan.Utilities;
 using Xunit;
 
@@ -22,16 +23,31 @@ namespace BackEnd.Tests
 
         public StandIn()
         {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var address = "http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port + "/";
-            listener.Stop();
-
+            var address = FreeAddress();
             SetConfig("baseUrl", address);
             SetConfig("clientLogging", "true");
             SetConfig("serverLogging", "true");
             Server = new PelralinServer.PelralinServer(address, new[] { User + ":" + Password }, TextWriter.Synchronized(ServerOutput));
             Server.Start();
+        }
+
+        public static string FreeAddress()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var address = "http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port + "/";
+            listener.Stop();
+            return address;
+        }
+
+        /// <summary>
+        /// A client built while app.config names another service address; the stand-in's is put back.
+        /// </summary>
+        public PelralinApiClient ClientAt(string address)
+        {
+            SetConfig("baseUrl", address);
+            try { return new PelralinApiClient(); }
+            finally { SetConfig("baseUrl", Server.Address); }
         }
 
         /// <summary>
