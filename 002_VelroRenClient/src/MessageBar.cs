@@ -290,13 +290,12 @@ namespace VelroRen.Client
         /// <param name="onCancelled">Callback for the cancel button. If this is null, the cancel button will be hidden.</param>
         public async Task BindToTaskAsync(Task task, EventHandler onCancelled = null)
         {
-            // BindToTask returns immediately, so this await only covers scheduling; the wait for
-            // the task itself is the blocking call below, which rethrows the task's original
-            // exception instead of an AggregateException.
+            // BindToTask returns immediately, so this await only covers scheduling; the task itself
+            // is awaited below, which rethrows its original exception without blocking a thread.
             await System.Threading.Tasks.Task.Run(() => BindToTask(task, onCancelled))
                 .ConfigureAwait(false);
             
-            task.GetAwaiter().GetResult();
+            await task.ConfigureAwait(false);
         }
 
         /// <summary>
@@ -312,9 +311,8 @@ namespace VelroRen.Client
         public async Task<T> BindToTaskAsync<T>(Task<T> task, EventHandler onCancelled = null)
         {
             await System.Threading.Tasks.Task.Run(() => BindToTask(task, onCancelled)).ConfigureAwait(false);
-            // Blocks until the task finishes; a faulted task throws AggregateException here rather
-            // than the inner exception.
-            return task.Result;
+            // Awaited like the non-generic variant: a faulted task rethrows its original exception.
+            return await task.ConfigureAwait(false);
         }
 
         /// <summary>
@@ -483,6 +481,7 @@ namespace VelroRen.Client
         public void Report(double value) => TaskProgress = value;
 
         private Timer _timer;
+        private readonly object _timerLock = new object();
 
         /// <summary>
         /// Start an indeterminate progress bar. This is equivalent to setting TaskProgress directly, except that
@@ -505,9 +504,14 @@ namespace VelroRen.Client
                 value = 0.0;
 
             // Writes the field directly instead of using TaskProgress, whose setter would stop
-            // this timer.
-            _messageData.TaskProgress = value;
-            Update();
+            // this timer. A tick still running when the timer is stopped posts nothing.
+            lock (_timerLock)
+            {
+                if (_timer == null)
+                    return;
+                _messageData.TaskProgress = value;
+                Update();
+            }
         }
 
         /// <summary>
@@ -515,8 +519,11 @@ namespace VelroRen.Client
         /// </summary>
         public void StopIndeterminateProgressBar()
         {
-            _timer?.Dispose();
-            _timer = null;
+            lock (_timerLock)
+            {
+                _timer?.Dispose();
+                _timer = null;
+            }
         }
 
         protected virtual void OnClick() => Click?.Invoke(this, EventArgs.Empty);

@@ -38,6 +38,13 @@ namespace BackEnd.Tests
         }
 
         [Fact]
+        public async Task AwaitedBindingsRethrowTheTasksOwnException()
+        {
+            await Assert.ThrowsAsync<InvalidOperationException>(() => MessageBar.Info("Sending").BindToTaskAsync(Task.FromException(new InvalidOperationException())));
+            await Assert.ThrowsAsync<InvalidOperationException>(() => MessageBar.Info("Sending").BindToTaskAsync(Task.FromException<int>(new InvalidOperationException())));
+        }
+
+        [Fact]
         public void ClickAndCloseAreRaisedOnlyForTheBarsOwnIndications()
         {
             var bar = MessageBar.Info("One");
