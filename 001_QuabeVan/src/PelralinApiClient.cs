@@ -245,8 +245,7 @@ namespace QuabeVan
             // plain Exception carrying the raw content.
             try
             {
-                throw new PelralinApiException(JsonConvert.DeserializeObject<QuabeVan.Models.ErrorResponse>(response.Content)
-                    ?? new QuabeVan.Models.ErrorResponse { Message = response.StatusDescription, Description = (int)response.StatusCode + " " + response.StatusDescription });
+                throw new PelralinApiException(ErrorOf(response));
             }
             catch (JsonReaderException)
             {
@@ -273,13 +272,21 @@ namespace QuabeVan
 
             try
             {
-                throw new PelralinApiException(JsonConvert.DeserializeObject<QuabeVan.Models.ErrorResponse>(response.Content)
-                    ?? new QuabeVan.Models.ErrorResponse { Message = response.StatusDescription, Description = (int)response.StatusCode + " " + response.StatusDescription });
+                throw new PelralinApiException(ErrorOf(response));
             }
             catch (JsonReaderException)
             {
                 throw new Exception(response.Content);
             }
+        }
+
+        /// <summary>
+        /// The reply's error body, or one describing its status when the body is empty or null.
+        /// </summary>
+        private static QuabeVan.Models.ErrorResponse ErrorOf(IRestResponse response)
+        {
+            return JsonConvert.DeserializeObject<QuabeVan.Models.ErrorResponse>(response.Content)
+                ?? new QuabeVan.Models.ErrorResponse { Message = response.StatusDescription, Description = (int)response.StatusCode + " " + response.StatusDescription };
         }
 
         private SessionUrls GetApiUrls()
