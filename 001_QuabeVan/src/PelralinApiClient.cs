@@ -131,10 +131,10 @@ namespace QuabeVan
 
                 logger.Information(new LogInfo { username = _userName, message = "className:" + className + "|methodName:" + methodName + "|API Response: Token " + (string.IsNullOrEmpty(response.Token) ? "missing" : "received") });
 
-                var request2 = NewRestRequestWithAuth(_apiKeyUrl);
-                var api = SubmitRequest<ApiKeyResponse>(request2, "GET");
-                _apiKey = api.ApiKey;
-                logger.Information(new LogInfo { username = _userName, message = "className:" + className + "|methodName:" + methodName + "|API Response: ApiKey " + (string.IsNullOrEmpty(api.ApiKey) ? "missing" : "received") });
+                var apiKeyRequest = NewRestRequestWithAuth(_apiKeyUrl);
+                var apiKeyResponse = SubmitRequest<ApiKeyResponse>(apiKeyRequest, "GET");
+                _apiKey = apiKeyResponse.ApiKey;
+                logger.Information(new LogInfo { username = _userName, message = "className:" + className + "|methodName:" + methodName + "|API Response: ApiKey " + (string.IsNullOrEmpty(apiKeyResponse.ApiKey) ? "missing" : "received") });
                 ApiUrls = GetApiUrls();
                 // Listeners are told only after the token, key and links have all been obtained.
                 OnLoginStateChanged();
@@ -249,7 +249,7 @@ namespace QuabeVan
             }
             catch (JsonReaderException)
             {
-                logger.Error(new LogInfo { username = _userName, message = "Error from SubmitRequest catch block", exception = (response.ErrorException) });
+                logger.Error(new LogInfo { username = _userName, message = "Error from SubmitRequest catch block", exception = response.ErrorException });
                 throw new Exception(response.Content);
             }
         }
@@ -283,10 +283,10 @@ namespace QuabeVan
         /// <summary>
         /// The reply's error body, or one describing its status when the body is empty or null.
         /// </summary>
-        private static QuabeVan.Models.ErrorResponse ErrorOf(IRestResponse response)
+        private static ErrorResponse ErrorOf(IRestResponse response)
         {
-            return JsonConvert.DeserializeObject<QuabeVan.Models.ErrorResponse>(response.Content)
-                ?? new QuabeVan.Models.ErrorResponse { Message = response.StatusDescription, Description = (int)response.StatusCode + " " + response.StatusDescription };
+            return JsonConvert.DeserializeObject<ErrorResponse>(response.Content)
+                ?? new ErrorResponse { Message = response.StatusDescription, Description = (int)response.StatusCode + " " + response.StatusDescription };
         }
 
         private SessionUrls GetApiUrls()
@@ -343,18 +343,18 @@ namespace QuabeVan
             // message is surfaced in the exception.
             if (string.IsNullOrWhiteSpace(response.RedirectUrl))
             {
-                logger.Error(new LogInfo { username = _userName, cameraId = cameraId, message = "Error occured in UploadPhoto", exception = (new InvalidDataException($"Response: {response.Message}")) });
+                logger.Error(new LogInfo { username = _userName, cameraId = cameraId, message = "Error occured in UploadPhoto", exception = new InvalidDataException($"Response: {response.Message}") });
                 throw new InvalidDataException($"Response: {response.Message}");
             }
 
             var redirectLink = new UriBuilder(response.RedirectUrl);
-            var paramters = HttpUtility.ParseQueryString(redirectLink.Query);
+            var parameters = HttpUtility.ParseQueryString(redirectLink.Query);
 
             // Existing query values are kept. userApiKey and cameraName are overwritten, or added
             // if absent.
-            paramters["userApiKey"] = _apiKey;
-            paramters["cameraName"] = cname;
-            redirectLink.Query = paramters.ToString();
+            parameters["userApiKey"] = _apiKey;
+            parameters["cameraName"] = cname;
+            redirectLink.Query = parameters.ToString();
 
             return new UploadPhotoResponse
             {
@@ -374,7 +374,7 @@ namespace QuabeVan
         }
 
         /// <summary>
-        /// Logout user with Pelralin. Sets the Token Recieved after logging in to null and reset API key.
+        /// Logout user with Pelralin. Sets the Token Received after logging in to null and reset API key.
         /// </summary>
         public void Logout()
         {
