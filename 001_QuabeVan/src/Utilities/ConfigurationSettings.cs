@@ -43,9 +43,6 @@ namespace QuabeVan.Utilities
             {
                 throw;
             }
-            finally
-            {
-            }
             return null;
         }
 
