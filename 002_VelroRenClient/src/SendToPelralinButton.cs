@@ -125,8 +125,6 @@ namespace VelroRen.Client
 
         public override ToolbarPluginOverflowMode ToolbarPluginOverflowMode => ToolbarPluginOverflowMode.AlwaysInOverflow;
 
-        #region Overrides of ViewItemToolbarPlugin
-
         public override void Init()
         {
             // Limits the button to built-in camera view items, shown only in the live, playback
@@ -137,8 +135,6 @@ namespace VelroRen.Client
         }
 
         public override void Close() { }
-
-        #endregion
 
         #endregion
 
